@@ -433,6 +433,8 @@ namespace LanbeLia
         {
             try
             {
+                t.Stop();
+                LogTool.instance.Log("Booking service stopped.");
             }
             catch (Exception me)
             {

@@ -50,6 +50,8 @@ namespace LanbeLia.Tools
                 if (Directory.Exists(path))
                 {
                     string[] files = Directory.GetFiles(path);
+                    // The dated names sort oldest first; GetFiles gives no order.
+                    Array.Sort(files);
                     if (files.Length > 3)
                     {
                         for (int i = 0; i < files.Length - 3; i++)

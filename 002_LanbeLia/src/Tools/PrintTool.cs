@@ -82,9 +82,8 @@ namespace LanbeLia.Tools
 
                 string supportStr = "Supported by RalraBex";
                 // Centres by padding on the left only, to about half the line plus half the text.
-                // With lineSize 32 the width is 6, which is shorter than the text, so no padding
-                // is added.
-                sb.AppendLine(supportStr.PadLeft(lineSize / 2 - supportStr.Length / 2));
+                // With lineSize 32 the width is 26: five spaces, then the text.
+                sb.AppendLine(supportStr.PadLeft(lineSize / 2 + supportStr.Length / 2));
 
                 Print(sb.ToString());
             }
@@ -143,7 +142,7 @@ namespace LanbeLia.Tools
                 sb.AppendLine("Create: " + DateTime.Parse(appt.CreateTime).ToString("MM/dd/yy hh:mm tt"));
 
                 string supportStr = "Supported by RalraBex";
-                sb.AppendLine(supportStr.PadLeft(lineSize / 2 - supportStr.Length / 2));
+                sb.AppendLine(supportStr.PadLeft(lineSize / 2 + supportStr.Length / 2));
 
                 Print(sb.ToString());
             }
@@ -165,7 +164,7 @@ namespace LanbeLia.Tools
                 {
                     string printerName = ConfigTool.Read("printer", "printerName");
                     if(String.IsNullOrEmpty(printerName))
-                        printerName = new PrinterSettings().PrintFileName;
+                        printerName = new PrinterSettings().PrinterName;
 
                     PrintToDefault(printerName, str);
                 }
