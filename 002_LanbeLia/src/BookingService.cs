@@ -34,8 +34,8 @@ namespace LanbeLia
         }
 
         /// <summary>
-        /// Reads config and starts the polling timer. Any failure here, such as a non-numeric
-        /// interval, is swallowed, so the service reports started but never polls.
+        /// Reads config and starts the polling timer. A failure here, such as a non-numeric
+        /// interval, is logged and fails the start.
         /// </summary>
         protected override void OnStart(string[] args)
         {
@@ -61,6 +61,8 @@ namespace LanbeLia
             }
             catch (Exception e)
             {
+                LogTool.instance.Log(e.Source + "\n" + e.Message + "\n" + e.StackTrace);
+                throw;
             }
         }
 
@@ -71,6 +73,8 @@ namespace LanbeLia
         /// </summary>
         private void Running(object sender, ElapsedEventArgs e)
         {
+            // A tick that fires while the last one still prints is skipped, so nothing prints twice.
+            if (!System.Threading.Monitor.TryEnter(sender)) return;
             try
             {
                 LogTool.instance.Log("Start fetching data...");
@@ -83,6 +87,10 @@ namespace LanbeLia
             catch (Exception me)
             {
                 LogTool.instance.Log(me.Source + "\n" + me.Message + "\n" + me.StackTrace);
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(sender);
             }
         }
 
@@ -129,9 +137,8 @@ namespace LanbeLia
                 }
             }
 
-            // The flag stays true only while the report runs. On failure the exception propagates
-            // and the flag is never cleared, so later ticks skip orders until the service
-            // restarts.
+            // The flag stays true only while the report runs. On failure it is cleared and the
+            // exception propagates, so the next tick fetches and prints these orders again.
             updatingOrder = true;
             while (updatingOrder)
             {
@@ -143,6 +150,7 @@ namespace LanbeLia
                 }
                 catch (Exception me)
                 {
+                    updatingOrder = false;
                     throw new Exception("Update order failed: " + me.Message);
                 }
             }
@@ -181,8 +189,7 @@ namespace LanbeLia
                 }
             }
 
-            // Same flag rule as for orders: a failed report leaves it set and blocks later
-            // appointment passes.
+            // Same flag rule as for orders: a failed report clears it, so the next tick tries again.
             updatingAppointment = true;
             while (updatingAppointment)
             {
@@ -194,6 +201,7 @@ namespace LanbeLia
                 }
                 catch (Exception me)
                 {
+                    updatingAppointment = false;
                     throw new Exception("Update appointment failed: " + me.Message);
                 }
             }
