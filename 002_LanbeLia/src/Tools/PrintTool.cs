@@ -181,20 +181,24 @@ namespace LanbeLia.Tools
         {
            try
             {
-                PrintDocument pd = new PrintDocument();
-                // StandardPrintController prints without showing a progress dialog, which a
-                // service cannot display.
-                pd.PrintController = new StandardPrintController();
-                pd.PrinterSettings.PrinterName = printerName;
+                using (PrintDocument pd = new PrintDocument())
+                {
+                    // StandardPrintController prints without showing a progress dialog, which a
+                    // service cannot display.
+                    pd.PrintController = new StandardPrintController();
+                    pd.PrinterSettings.PrinterName = printerName;
 
-                //set the document to print it 
-               pd.PrintPage += delegate(object sender, PrintPageEventArgs args)
-               {
-                   // Everything is drawn on a single page with the configured font, starting 10
-                   // units from the left edge.
-                   args.Graphics.DrawString(str, new Font(ConfigTool.Read("printer", "fontFamily"), Int32.Parse(ConfigTool.Read("printer", "fontSize")), FontStyle.Regular), new SolidBrush(Color.Black), new Point(10, 0));
-               };
-               pd.Print();
+                    //set the document to print it 
+                   pd.PrintPage += delegate(object sender, PrintPageEventArgs args)
+                   {
+                       // Everything is drawn on a single page with the configured font, starting 10
+                       // units from the left edge.
+                       using (Font font = new Font(ConfigTool.Read("printer", "fontFamily"), Int32.Parse(ConfigTool.Read("printer", "fontSize")), FontStyle.Regular))
+                       using (SolidBrush brush = new SolidBrush(Color.Black))
+                           args.Graphics.DrawString(str, font, brush, new Point(10, 0));
+                   };
+                   pd.Print();
+                }
             }
             catch (Exception)
             {
@@ -203,20 +207,22 @@ namespace LanbeLia.Tools
         }
 
         /// <summary>
-        /// Writes the receipt as UTF-8 straight to the socket; the printer receives plain text with
-        /// no control codes.
+        /// Writes the receipt as UTF-8, with no byte order mark, straight to the socket; the printer
+        /// receives plain text with no control codes.
         /// </summary>
         private void PrintToNetwork(string ipAddress, int port, string str) 
         {
             try
             {
-                var client = new System.Net.Sockets.TcpClient();
-                client.Connect(ipAddress, port);
-                var writer = new System.IO.StreamWriter(client.GetStream(), System.Text.Encoding.UTF8);
-                writer.Write(str);
-                writer.Flush();
-                writer.Close();
-                client.Close();
+                using (var client = new System.Net.Sockets.TcpClient())
+                {
+                    client.Connect(ipAddress, port);
+                    var writer = new System.IO.StreamWriter(client.GetStream(), new System.Text.UTF8Encoding(false));
+                    writer.Write(str);
+                    writer.Flush();
+                    writer.Close();
+                    client.Close();
+                }
             }
             catch (Exception)
             {
