@@ -21,6 +21,17 @@ namespace LanbeLia.Tests
             + "data2:[['O-1','Chicken Rice','1.0','8.50',''],['O-1','Milk Tea','2','2.00','Less sugar'],['O-2','Soup','1','5.00','']],"
             + "data3:[['O-1','13.60','Card','2026-12-13 10:21','Approved']]}}";
 
+        const string Appointments = "{appointments:{data1:["
+            + "['A-1','P1','Harbour','Ben','2026-12-14 18:30:00','2026-12-13 09:30:00','1','2026-12-14 20:00:00','Online','4','Window seat','555-0202'],"
+            + "['A-2','P2','Harbour','Cy','2026-12-15 12:00:00','2026-12-13 09:00:00','0','2026-12-15 13:00:00','Phone','2','','555-0203']],"
+            + "data2:[['A-1','Hot Pot Set','2','Chef Li']],data3:[['A-1','20.00','Card','2026-12-13 09:31','Deposit']]}}";
+
+        static string LogSinceStart()
+        {
+            string log = File.ReadAllText(Rig.TodaysLog);
+            return log.Substring(log.LastIndexOf("Booking service started.", StringComparison.Ordinal));
+        }
+
         [Fact]
         public void PrintsNewOrdersOnceAndReportsTheNewest()
         {
@@ -28,6 +39,7 @@ namespace LanbeLia.Tests
             {
                 var receipts = rig.Receipts(2);
                 Assert.Equal(2, receipts.Count);
+                Assert.NotEqual('\uFEFF', receipts[0][0]);
                 foreach (string line in new[] { "007-Online", "$12.50      Paid", "Note:", "1. Chicken Rice", "$8.50 x 1", "2. Milk Tea", "$2.00 x 2", "  Less sugar", "1. Card $13.60  2026-12-13 10:21", "Status: Approved" })
                     Assert.Contains(line, receipts[0]);
                 Assert.Contains("008-Phone", receipts[1]);
@@ -42,10 +54,7 @@ namespace LanbeLia.Tests
         [Fact]
         public void PrintsNewAppointmentsOnceAndReportsTheNewest()
         {
-            using (Rig rig = new Rig("{appointments:{data1:["
-                + "['A-1','P1','Harbour','Ben','2026-12-14 18:30:00','2026-12-13 09:30:00','1','2026-12-14 20:00:00','Online','4','Window seat','555-0202'],"
-                + "['A-2','P2','Harbour','Cy','2026-12-15 12:00:00','2026-12-13 09:00:00','0','2026-12-15 13:00:00','Phone','2','','555-0203']],"
-                + "data2:[['A-1','Hot Pot Set','2','Chef Li']],data3:[['A-1','20.00','Card','2026-12-13 09:31','Deposit']]}}"))
+            using (Rig rig = new Rig(Appointments))
             {
                 var receipts = rig.Receipts(2);
                 Assert.Equal(2, receipts.Count);
@@ -56,6 +65,24 @@ namespace LanbeLia.Tests
                 Assert.Equal("2026-12-13 09:30:00", rig.BizApi.Reported["1001/appointments"]);
 
                 Assert.Equal(2, rig.Receipts(3, 3).Count);
+            }
+        }
+
+        [Theory]
+        [InlineData(Orders, "order", "1001/orders")]
+        [InlineData(Appointments, "appointment", "1001/appointments")]
+        public void AReportThatFailsOncePrintsAgainAndReportsOnTheNextTick(string branch, string kind, string reported)
+        {
+            using (Rig rig = new Rig(branch))
+            {
+                string data = File.ReadAllText(rig.DataFile);
+                // From the first receipt on, the stand-in can't read its data, so the report fails.
+                rig.Printed = count => { if (count == 1) File.WriteAllText(rig.DataFile, "{"); };
+                for (int i = 0; i < 50 && !LogSinceStart().Contains("Update " + kind + " failed"); i++) Thread.Sleep(100);
+                File.WriteAllText(rig.DataFile, data);
+
+                Assert.Equal(4, rig.Receipts(4).Count);
+                Assert.True(rig.BizApi.Reported.ContainsKey(reported));
             }
         }
 
@@ -124,6 +151,14 @@ namespace LanbeLia.Tests
                     Directory.GetFiles(logs).Select(Path.GetFileName).OrderBy(name => name));
                 Assert.Contains("Booking service started.", File.ReadAllText(Rig.TodaysLog));
             }
+        }
+
+        [Fact]
+        public void StartFailsAndLogsWhyWhenIntervalIsNotANumber()
+        {
+            Exception thrown = Record.Exception(() => new Rig("{}", interval: "ten").Dispose());
+            Assert.IsType<FormatException>(thrown);
+            Assert.Contains(thrown.Message, File.ReadAllText(Rig.TodaysLog));
         }
 
         [Fact]
