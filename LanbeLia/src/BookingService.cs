@@ -26,7 +26,7 @@ namespace LanbeLia
 
         private PrintTool printer;
 
-        System.Timers.Timer t;
+        System.Timers.Timer timer;
 
         public BookingService()
         {
@@ -49,14 +49,14 @@ namespace LanbeLia
                 _authCode = ConfigTool.Read("booking", "authCode");
                 _interval = int.Parse(ConfigTool.Read("booking", "interval"));
                 
-                t = new System.Timers.Timer();
+                timer = new System.Timers.Timer();
                 // Seconds to milliseconds: an interval of 30 gives 30000.
-                t.Interval = _interval * 1000;
-                t.Elapsed += new System.Timers.ElapsedEventHandler(Running);
+                timer.Interval = _interval * 1000;
+                timer.Elapsed += new System.Timers.ElapsedEventHandler(Running);
                 // AutoReset keeps the timer firing every period until the process stops.
-                t.AutoReset = true;
-                t.Enabled = true;
-                t.Start();
+                timer.AutoReset = true;
+                timer.Enabled = true;
+                timer.Start();
                 LogTool.instance.Log("Booking service started.");
             }
             catch (Exception e)
@@ -79,7 +79,7 @@ namespace LanbeLia
             {
                 LogTool.instance.Log("Start fetching data...");
 
-                AppointmentSerive();
+                AppointmentService();
                 OrderService();
 
                 LogTool.instance.Log("Finished fetching data...");
@@ -118,7 +118,7 @@ namespace LanbeLia
             // The floor date only has to be earlier than any real creation time, so the first
             // order always replaces it.
             DateTime compare = new DateTime(1997, 1, 1);
-            string lastetInStr = "";
+            string latestInStr = "";
             foreach (string key in orders.Keys)
             {
                 LogTool.instance.Log("Printing order: " + orders[key].Id + "\t(" + orders[key].Items.Count + ").");
@@ -133,7 +133,7 @@ namespace LanbeLia
                     compare = dateTime;
                     // The original string is kept for the report rather than a reformatted date,
                     // so the web service gets back the same text it sent.
-                    lastetInStr = orders[key].CreateTime;
+                    latestInStr = orders[key].CreateTime;
                 }
             }
 
@@ -144,8 +144,8 @@ namespace LanbeLia
             {
                 try
                 {
-                    LogTool.instance.Log("Updating order: " + lastetInStr);
-                    UpdatePrintedOrdersStatus(lastetInStr);
+                    LogTool.instance.Log("Updating order: " + latestInStr);
+                    UpdatePrintedOrdersStatus(latestInStr);
                     updatingOrder = false;
                 }
                 catch (Exception me)
@@ -161,7 +161,7 @@ namespace LanbeLia
         /// Same flow as OrderService, for appointments: print each one, then report the newest
         /// creation time so they are not fetched again.
         /// </summary>
-        private void AppointmentSerive()
+        private void AppointmentService()
         {
             if (updatingAppointment) return;
 
@@ -174,7 +174,7 @@ namespace LanbeLia
             // Floor date earlier than any real creation time; the first appointment always
             // replaces it.
             DateTime compare = new DateTime(1997, 1, 1);
-            string lastetInStr = "";
+            string latestInStr = "";
             foreach (string key in appointments.Keys)
             {
                 LogTool.instance.Log("Printing appointment: " + appointments[key].ApptId + "\t(" + appointments[key].Items.Count + ").");
@@ -185,7 +185,7 @@ namespace LanbeLia
                 if (DateTime.Compare(compare, dateTime) < 0)
                 {
                     compare = dateTime;
-                    lastetInStr = appointments[key].CreateTime;
+                    latestInStr = appointments[key].CreateTime;
                 }
             }
 
@@ -195,8 +195,8 @@ namespace LanbeLia
             {
                 try
                 {
-                    LogTool.instance.Log("Updating appointment: " + lastetInStr);
-                    UpdatePrintedAppointmentStatus(lastetInStr);
+                    LogTool.instance.Log("Updating appointment: " + latestInStr);
+                    UpdatePrintedAppointmentStatus(latestInStr);
                     updatingAppointment = false;
                 }
                 catch (Exception me)
@@ -211,12 +211,12 @@ namespace LanbeLia
         /// Reports the newest printed creation time. The reply must carry an "error" key; a
         /// non-empty value is raised as an exception.
         /// </summary>
-        private void UpdatePrintedOrdersStatus(string lastestInStr)
+        private void UpdatePrintedOrdersStatus(string latestInStr)
         {
             try
             {
                 WebService ws = new WebService();
-                JObject json = ws.OrdersAutoPrintingUpdateTimes(_branchId, _authCode, lastestInStr);
+                JObject json = ws.OrdersAutoPrintingUpdateTimes(_branchId, _authCode, latestInStr);
 
                 if (!String.IsNullOrEmpty(json["error"].ToString()))
                 {
@@ -229,12 +229,12 @@ namespace LanbeLia
             }
         }
 
-        private void UpdatePrintedAppointmentStatus(string lastestInStr)
+        private void UpdatePrintedAppointmentStatus(string latestInStr)
         {
             try
             {
                 WebService ws = new WebService();
-                JObject json = ws.ApptsAutoPrintingUpdateTimes(_branchId, _authCode, lastestInStr);
+                JObject json = ws.ApptsAutoPrintingUpdateTimes(_branchId, _authCode, latestInStr);
 
                 if (!String.IsNullOrEmpty(json["error"].ToString()))
                 {
@@ -441,7 +441,7 @@ namespace LanbeLia
         {
             try
             {
-                t.Stop();
+                timer.Stop();
                 LogTool.instance.Log("Booking service stopped.");
             }
             catch (Exception me)
