@@ -27,7 +27,7 @@ namespace LanbeLia.Tools
         public static string Read(string section, string key)
         {
             StringBuilder temp = new StringBuilder(255);
-            int i = GetPrivateProfileString(section, key, "", temp, 255, path);
+            GetPrivateProfileString(section, key, "", temp, 255, path);
             return temp.ToString();
         }
     }

@@ -16,7 +16,7 @@ namespace LanbeLia.Tools
         // path for log file
         private readonly string path = AppDomain.CurrentDomain.BaseDirectory + "\\Logs";
         
-        // Constructio
+        // Constructor
         private LogTool() {}
 
         //================================================================

@@ -68,12 +68,12 @@ namespace LanbeLia.Tools
 
                 for (int i = 0; i < order.PaymentHistories.Count; i++)
                 {
-                    var todi = (i + 1) + ". " + order.PaymentHistories[i].Method + " $" + order.PaymentHistories[i].Amount;
-                    int ilen = todi.Length;
+                    var paymentLine = (i + 1) + ". " + order.PaymentHistories[i].Method + " $" + order.PaymentHistories[i].Amount;
+                    int prefixLength = paymentLine.Length;
                     // The payment time is right-aligned into the space left on the line. If the
                     // prefix is longer than lineSize, PadLeft gets a negative width and throws.
-                    todi += order.PaymentHistories[i].CreateTime.PadLeft(lineSize - ilen);
-                    sb.AppendLine(todi);
+                    paymentLine += order.PaymentHistories[i].CreateTime.PadLeft(lineSize - prefixLength);
+                    sb.AppendLine(paymentLine);
                     sb.AppendLine(("Status: " + order.PaymentHistories[i].Status).PadLeft(lineSize));
                 }
 
@@ -231,17 +231,17 @@ namespace LanbeLia.Tools
         }
 
         /// <summary>
-        /// Pads both sides with x up to lineSize; odd leftover space goes to the right. With
+        /// Pads both sides with padChar up to lineSize; odd leftover space goes to the right. With
         /// "Items" in 20 columns: 7 left, 8 right. Text longer than lineSize is returned unchanged.
         /// </summary>
-        private string TextCenter(string str, int lineSize, char x = ' ')
+        private string TextCenter(string str, int lineSize, char padChar = ' ')
         {
             var result = str;
 
-            int arg1 = (lineSize - result.Length) / 2;
+            int leftPadding = (lineSize - result.Length) / 2;
 
-            result = result.PadLeft(arg1 + result.Length, x);
-            result = result.PadRight(lineSize, x);
+            result = result.PadLeft(leftPadding + result.Length, padChar);
+            result = result.PadRight(lineSize, padChar);
 
             return result;
         }
@@ -273,11 +273,11 @@ namespace LanbeLia.Tools
         private int ComputeLen(String inputString)
         {
             ASCIIEncoding code = new ASCIIEncoding();
-            int chineseCharCount = 0;
+            int columnCount = 0;
             byte[] array = code.GetBytes(inputString);
             for (int i = 0; i < array.Length; i++)
-                if (array[i] == 63) chineseCharCount += 2; else chineseCharCount++;
-            return chineseCharCount;
+                if (array[i] == 63) columnCount += 2; else columnCount++;
+            return columnCount;
         }
 
         /// <summary>
